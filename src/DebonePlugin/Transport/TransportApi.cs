@@ -5,7 +5,6 @@ using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Resto.Front.Api.VELRERIA.DebonePlugin.Properties;
 using Resto.Front.Api.VELRERIA.DebonePlugin.Transport.TransportModels;
 
 namespace Resto.Front.Api.VELRERIA.DebonePlugin.Transport
@@ -18,15 +17,21 @@ namespace Resto.Front.Api.VELRERIA.DebonePlugin.Transport
     {
         private readonly HttpClient _httpClient;
         
-        private readonly int _timeout = Settings.Default.TimeoutBetweenRequests;
-        private readonly string _serverUrl = Settings.Default.TransportUrl;
-        private readonly string _apiKey = Settings.Default.ApiKey;
-        private readonly string _appId = Settings.Default.AppId;
-        private readonly string _clientSecret = Settings.Default.ClientSecret;
-        private readonly string _orgId = Settings.Default.OrganizationId;
+        private readonly int _timeout;
+        private readonly string _serverUrl;
+        private readonly string _apiKey;
+        private readonly string _appId;
+        private readonly string _clientSecret;
+        private readonly string _orgId;
         
-        internal TransportApi()
+        internal TransportApi(string serverUrl, string apiKey, string appId, string clientSecret, string orgId, int timeout)
         {
+            _serverUrl = serverUrl;
+            _apiKey = apiKey;
+            _appId = appId;
+            _clientSecret = clientSecret;
+            _orgId = orgId;
+            _timeout = timeout;
             // URLs are built in full from _serverUrl, so BaseAddress does not change them.
             _httpClient = new HttpClient { BaseAddress = new Uri(_serverUrl) };
             _httpClient.DefaultRequestHeaders.Add("Accept-Language", "En");
