@@ -56,13 +56,12 @@ namespace Resto.Front.Api.VELRERIA.DebonePlugin
                         queueItems.Add(deboneResultDto);
                     WriteQueue(queueItems);
                 }
+                PluginContext.Log.Info("Debone data has been added to queue");
             }
             catch (Exception exception)
             {
                 PluginContext.Log.Error("Cannot add debone data queue", exception);
             }
-            
-            PluginContext.Log.Info("Debone data has been added to queue");
         }
 
         /// <summary>
