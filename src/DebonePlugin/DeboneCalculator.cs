@@ -20,7 +20,7 @@ namespace Resto.Front.Api.VELRERIA.DebonePlugin
             }
 
             var deboneDataItems = new List<DeboneResultItemDto>();
-            decimal replacedWith = 0m;
+            decimal debonedAmount = 0m;
 
             for (var i = 0; i < deboningItems.Count; i++)
             {
@@ -32,7 +32,7 @@ namespace Resto.Front.Api.VELRERIA.DebonePlugin
                 }
                 // The total is the sum of coefficient times quantity, e.g. coefficient 0.9 with
                 // quantity 3 gives 2.7 kg.
-                replacedWith += deboningItems[i].Coefficient * quantity;
+                debonedAmount += deboningItems[i].Coefficient * quantity;
                 deboneDataItems.Add(new DeboneResultItemDto { ProductId = deboningItems[i].ProductId, Amount = quantity });
             }
 
@@ -47,7 +47,7 @@ namespace Resto.Front.Api.VELRERIA.DebonePlugin
             {
                 Date = now.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture),
                 UserName = userName,
-                Amount = replacedWith,
+                Amount = debonedAmount,
                 Items = deboneDataItems,
             };
         }
