@@ -17,21 +17,21 @@ namespace Resto.Front.Api.VELRERIA.DebonePlugin.Transport
     {
         private readonly HttpClient _httpClient;
         
-        private readonly int _timeout;
+        private readonly int _timeoutBetweenRequests;
         private readonly string _serverUrl;
         private readonly string _apiKey;
         private readonly string _appId;
         private readonly string _clientSecret;
         private readonly string _orgId;
         
-        internal TransportApi(string serverUrl, string apiKey, string appId, string clientSecret, string orgId, int timeout)
+        internal TransportApi(string serverUrl, string apiKey, string appId, string clientSecret, string orgId, int timeoutBetweenRequests)
         {
             _serverUrl = serverUrl;
             _apiKey = apiKey;
             _appId = appId;
             _clientSecret = clientSecret;
             _orgId = orgId;
-            _timeout = timeout;
+            _timeoutBetweenRequests = timeoutBetweenRequests;
             // URLs are built in full from _serverUrl, so BaseAddress does not change them.
             _httpClient = new HttpClient { BaseAddress = new Uri(_serverUrl) };
             _httpClient.DefaultRequestHeaders.Add("Accept-Language", "En");
@@ -95,7 +95,7 @@ namespace Resto.Front.Api.VELRERIA.DebonePlugin.Transport
         {
             // Blocks the calling thread for TimeoutBetweenRequests milliseconds before the
             // request, spacing out calls to the server.
-            System.Threading.Thread.Sleep(_timeout);
+            System.Threading.Thread.Sleep(_timeoutBetweenRequests);
             
             try
             {
